@@ -41,7 +41,7 @@ public static class Game
         Array.ForEach(items, item => station.AddOre(item));
         double start = ZNet.Time;
         var products = new List<(double, string)>();
-        while (products.Count < items.Length)
+        while (products.Count < items.Length && ZNet.Time - start < 10000)
         {
             products.AddRange(Host.Tick(station.UpdateSmelter).Select(d => (ZNet.Time - start, d.name)));
         }
@@ -59,7 +59,7 @@ public static class Game
         {
             drops = Host.Tick(() => fermenter.Tap(cheated));
         }
-        while (drops.Count == 0);
+        while (drops.Count == 0 && ZNet.Time - start < 10000);
         return (ZNet.Time - start, drops);
     }
 

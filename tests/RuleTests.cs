@@ -66,7 +66,8 @@ public class RuleTests
         ModConfig cfg = TarDistillationPlugin.Cfg;
         cfg.BurningSeconds.Value = 1;
         Assert.All(Game.Burn("TyrispikDried").Item2, d => Assert.False(d.m_cheated));
-        Assert.Equal((6, 0), Game.Burn("MeadBaseTasty").Item2 is var mead ? (mead.Count("MeadTasty"), mead.Count("Coal")) : default);
+        var mead = Game.Burn("MeadBaseTasty").Item2;
+        Assert.Equal((6, 0), (mead.Count("MeadTasty"), mead.Count("Coal")));
         try
         {
             cfg.CoalPerBatch.Value = 0;
