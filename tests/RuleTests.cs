@@ -14,7 +14,14 @@ public class RuleTests
     {
         string path = Path.GetTempFileName();
         File.WriteAllText(path, text);
-        return ObjMesh.Load(path, "test");
+        try
+        {
+            return ObjMesh.Load(path, "test");
+        }
+        finally
+        {
+            File.Delete(path);
+        }
     }
 
     [Fact]
