@@ -30,8 +30,9 @@ public static class Program
         Console.WriteLine($"Burning at {Host.FermenterPrefab.name}: {burning.m_from.name} -> {burning.m_producedItems} {burning.m_to.name}");
         foreach (string name in new[] { "Tyrispik", "TyrispikDried" })
         {
-            ItemDrop.ItemData.SharedData shared = ZNetScene.instance.GetPrefab(name).GetComponent<ItemDrop>().m_itemData.m_shared;
-            MeshFilter model = ZNetScene.instance.GetPrefab(name).GetComponentsInChildren<MeshFilter>(true)[0];
+            GameObject prefab = ZNetScene.instance.GetPrefab(name);
+            ItemDrop.ItemData.SharedData shared = prefab.GetComponent<ItemDrop>().m_itemData.m_shared;
+            MeshFilter model = prefab.GetComponentsInChildren<MeshFilter>(true)[0];
             Sprite icon = shared.m_icons[0];
             Console.WriteLine($"{name}: \"{Localization.instance.Localize(shared.m_name)}\", icon {icon.texture.name} " +
                 $"{icon.rect.width}x{icon.rect.height}, mesh {model.sharedMesh.name} of {model.sharedMesh.vertexCount} vertices at scale {model.transform.localScale.x}");
