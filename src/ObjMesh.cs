@@ -67,14 +67,15 @@ internal static class ObjMesh
     }
 
     // Everything after the first corner fans out from it, which triangulates convex faces.
+    // Flipping z mirrors each face, so its triangles are wound the other way round.
     private static void AddFace(string[] fields, int vCount, int vtCount, int vnCount, List<Corner> corners)
     {
         // A face of n corners gives n-2 triangles; fewer than three corners add nothing.
         for (int i = 2; i < fields.Length - 1; i++)
         {
             corners.Add(Corner.Parse(fields[1], vCount, vtCount, vnCount));
-            corners.Add(Corner.Parse(fields[i], vCount, vtCount, vnCount));
             corners.Add(Corner.Parse(fields[i + 1], vCount, vtCount, vnCount));
+            corners.Add(Corner.Parse(fields[i], vCount, vtCount, vnCount));
         }
     }
 

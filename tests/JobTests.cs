@@ -144,6 +144,15 @@ public class JobTests
         Assert.Equal(1.2f, mesh.vertices.Max(v => v.x) - mesh.vertices.Min(v => v.x), 4);
         Assert.Equal(0f, mesh.vertices.Max(v => v.z) + mesh.vertices.Min(v => v.z), 4);
         Assert.All(mesh.normals, n => Assert.Equal(1f, n.x * n.x + n.y * n.y + n.z * n.z, 4));
+        // Unity's front faces wind clockwise from outside, so Cross(b - a, c - a) points out of the box, as
+        // do the normals.
+        Vector3[] v = mesh.vertices;
+        for (int i = 0; i < 36; i += 3)
+        {
+            Vector3 a = v[mesh.triangles[i]], b = v[mesh.triangles[i + 1]], c = v[mesh.triangles[i + 2]];
+            Assert.True(Vector3.Dot(Vector3.Cross(b - a, c - a), a) > 0);
+        }
+        Assert.All(Enumerable.Range(0, 36), i => Assert.True(Vector3.Dot(mesh.normals[i], v[i]) > 0));
     }
 
     [Fact]

@@ -31,8 +31,8 @@ public class RuleTests
 
         Assert.Equal(9, mesh.vertexCount);
         Assert.Equal(new Vector3(-1, -1.5f, 0), mesh.vertices[6]);
-        Assert.Equal(new Vector3(0, 1.5f, 0), mesh.vertices[5]);
-        Assert.Equal(new Vector3(-1, 0.5f, 0), mesh.vertices[8]);
+        Assert.Equal(new Vector3(0, 1.5f, 0), mesh.vertices[4]);
+        Assert.Equal(new Vector3(-1, 0.5f, 0), mesh.vertices[7]);
         Assert.All(mesh.uv, uv => Assert.Equal(Vector2.zero, uv));
         Assert.All(mesh.normals, n => Assert.Equal(new Vector3(0, 0, -1), n));
     }
@@ -46,7 +46,7 @@ public class RuleTests
 
         Assert.Equal(shallow.normals[1], shallow.normals[3]);
         Assert.NotEqual(shallow.normals[0], shallow.normals[1]);
-        Assert.Equal(new Vector3(0, 0, 1), sharp.normals[1]);
+        Assert.Equal(new Vector3(0, 0, -1), sharp.normals[1]);
         Assert.NotEqual(sharp.normals[1], sharp.normals[3]);
         Assert.Throws<InvalidDataException>(() => Obj("v 0 0 0\nv 1 0 0\nf 1 2\n"));
     }
