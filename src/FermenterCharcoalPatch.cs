@@ -28,7 +28,7 @@ internal static class FermenterCharcoalPatch
         // The fermenter's content is already cleared when this postfix runs, so the tapped item
         // comes from the private field captured for the delayed tap.
         GameObject taken = scene.GetPrefab(___m_delayedTapItem);
-        if (taken == null || taken.name != "TyrispikDried")
+        if (taken == null || taken.name != TarDistillationPlugin.DriedSpikPrefab)
         {
             return;
         }

@@ -41,7 +41,7 @@ internal static class FermenterTimePatch
 
         // Resolved from the content on every call, so no state has to be kept per fermenter.
         UnityEngine.GameObject fuel = scene.GetPrefab(GetContent(__instance));
-        if (fuel == null || fuel.name != "TyrispikDried")
+        if (fuel == null || fuel.name != TarDistillationPlugin.DriedSpikPrefab)
         {
             return;
         }

@@ -27,7 +27,7 @@ internal static class SmelterTimePatch
 
         // Only the head of the queue is checked, so the time follows whatever is next to be
         // processed.
-        if (GetQueuedOre(__instance) != "Tyrispik")
+        if (GetQueuedOre(__instance) != TarDistillationPlugin.SpikPrefab)
         {
             return;
         }

@@ -109,8 +109,8 @@ namespace TarDistillation
         {
             CustomItem spik = new CustomItem(SpikPrefab, CoreWoodPrefab, new ItemConfig
             {
-                Name = "$td_tyrispik",
-                Description = "$td_tyrispik_desc",
+                Name = ModLocalization.SpikName,
+                Description = ModLocalization.SpikDescription,
                 Amount = 1,
                 Weight = 4f,
                 StackSize = 50,
@@ -147,8 +147,8 @@ namespace TarDistillation
             CustomItem dried = new CustomItem(DriedSpikPrefab, ElderBarkPrefab);
 
             ItemDrop.ItemData.SharedData shared = dried.ItemDrop.m_itemData.m_shared;
-            shared.m_name = "$td_tyrispik_dried";
-            shared.m_description = "$td_tyrispik_dried_desc";
+            shared.m_name = ModLocalization.DriedName;
+            shared.m_description = ModLocalization.DriedDescription;
             shared.m_weight = 3f;
             shared.m_maxStackSize = 50;
 
