@@ -38,7 +38,7 @@ internal class ModConfig
     /// Raised for the settings that can apply live; the station, drying, burning and model switches
     /// are not wired to it because they are read when used or only at load.
     /// </summary>
-    public event System.Action ValuesChanged;
+    public event Action ValuesChanged;
 
     public readonly ConfigEntry<string> SplittingStation;
     public readonly ConfigEntry<int> CoreWoodPerBatch;

@@ -144,27 +144,27 @@ internal static class ObjMesh
             faces[i] = Vector3.Cross(b - a, c - a).normalized;
         }
 
-        var cornersOf = new Dictionary<int, List<int>>();
+        var facesAt = new Dictionary<int, List<int>>();
         for (int i = 0; i < count; i++)
         {
-            if (!cornersOf.TryGetValue(corners[i].Position, out List<int> faceList))
+            if (!facesAt.TryGetValue(corners[i].Position, out List<int> faceList))
             {
                 faceList = new List<int>();
-                cornersOf[corners[i].Position] = faceList;
+                facesAt[corners[i].Position] = faceList;
             }
             faceList.Add(i / 3);
         }
 
         // Cosine of 60 degrees is 0.5, so a neighbour face counts when the dot product of the unit
         // normals is at least 0.5.
-        float keeper = Mathf.Cos(SmoothingAngle * Mathf.Deg2Rad);
+        float minCosine = Mathf.Cos(SmoothingAngle * Mathf.Deg2Rad);
         for (int i = 0; i < count; i++)
         {
             Vector3 own = faces[i / 3];
             Vector3 smooth = Vector3.zero;
-            foreach (int face in cornersOf[corners[i].Position])
+            foreach (int face in facesAt[corners[i].Position])
             {
-                if (Vector3.Dot(own, faces[face]) >= keeper)
+                if (Vector3.Dot(own, faces[face]) >= minCosine)
                 {
                     smooth += faces[face];
                 }

@@ -159,18 +159,18 @@ namespace TarDistillation
 
         private static void AddConversions()
         {
-            ItemManager item = ItemManager.Instance;
+            ItemManager itemManager = ItemManager.Instance;
 
             // The drying station is read once at registration; changing it later has no effect
             // until the game restarts.
-            item.AddItemConversion(new CustomItemConversion(new SmelterConversionConfig
+            itemManager.AddItemConversion(new CustomItemConversion(new SmelterConversionConfig
             {
                 Station = Smelters.GetInternalName(Cfg.DryingStation.Value),
                 FromItem = SpikPrefab,
                 ToItem = DriedSpikPrefab
             }));
 
-            item.AddItemConversion(new CustomItemConversion(new FermenterConversionConfig
+            itemManager.AddItemConversion(new CustomItemConversion(new FermenterConversionConfig
             {
                 Station = Fermenters.Fermenter,
                 FromItem = DriedSpikPrefab,
