@@ -185,7 +185,7 @@ internal static class ItemVisuals
     private static string AssetPath(string fileName)
     {
         string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? ".";
-        return Path.Combine(Path.Combine(directory, AssetFolder), fileName);
+        return Path.Combine(directory, AssetFolder, fileName);
     }
 
     private static string Reason(Exception ex)
